@@ -24,7 +24,7 @@ namespace AppMonitor3
             get 
             {
                 string fqa = Application.ExecutablePath;
-                string[] sa = fqa.Split('\\');
+                string[] sa = fqa.Split('\\', Path.DirectorySeparatorChar);
                 // The first dot-separated part of the exe name names the file and root element,
                 // e.g. "AppMonitor3.exe" gives "AppMonitor3.conf".
                 String exeFile = sa[sa.Length - 1];

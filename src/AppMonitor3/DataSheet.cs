@@ -107,7 +107,7 @@ namespace AppMonitor3
             this.tbData1 = new System.Windows.Forms.TextBox();
             this.tbData2 = new System.Windows.Forms.TextBox();
             this.checkBox1 = new System.Windows.Forms.CheckBox();
-            this.lampIndicator1 = new AppMonitor3.LampIndicator();
+            this.lampIndicator1 = new LampIndicator();
             // 
             // linkLabel1
             // 

@@ -1,0 +1,108 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AppMonitor3.Tests
+{
+    /// <summary>
+    /// Drives the real main window in this process, each test with its own app data folder.
+    /// </summary>
+    static class Ui
+    {
+        public static readonly string Repo = FindRepo();
+        public static readonly string ShippedConf = Path.Combine(Repo, "src", "AppMonitor3", "AppMonitor3.conf");
+
+        static string FindRepo()
+        {
+            DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(d.FullName, "stubs"))) d = d.Parent;
+            return d.FullName;
+        }
+
+        public static string NewTempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "am3-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>
+        /// Points app data at a new folder, forgets the loaded settings and returns the path the
+        /// settings file of this process (named after its exe) will have; with a source file, it
+        /// is put there first.
+        /// </summary>
+        public static string FreshSettings(string source)
+        {
+            string home = NewTempDir();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+            typeof(Configuration).GetField("Doc", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            string conf = Path.Combine(home, "HauchBach", Path.GetFileName(Application.ExecutablePath).Split('.')[0] + ".conf");
+            if (source != null)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(conf));
+                File.Copy(source, conf);
+            }
+            return conf;
+        }
+
+        /// <summary>
+        /// The main window as Main makes it, shown with the given settings (the shipped ones by
+        /// default).
+        /// </summary>
+        public static AppMonitor3 Open(string source = null)
+        {
+            FreshSettings(source ?? ShippedConf);
+            AppMonitor3 f = new AppMonitor3();
+            f.Show();
+            Pump(200);
+            return f;
+        }
+
+        public static T Get<T>(Control root, string name) where T : Control
+        {
+            return (T)root.Controls.Find(name, true)[0];
+        }
+
+        public static bool WaitFor(Func<bool> done, int ms = 10000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (sw.ElapsedMilliseconds > ms) return false;
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            return true;
+        }
+
+        public static void Pump(int ms)
+        {
+            WaitFor(() => false, ms);
+        }
+
+        /// <summary>
+        /// Runs act on the next modal window (a dialog or a message box) once it shows.
+        /// </summary>
+        public static void OnDialog(Action<Form> act)
+        {
+            Timer t = new Timer();
+            t.Interval = 50;
+            t.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal && f.Visible)
+                    {
+                        t.Stop();
+                        act(f);
+                        return;
+                    }
+            };
+            t.Start();
+        }
+    }
+}
