@@ -247,6 +247,7 @@ namespace AppMonitor3
             this.cbxCOM.Name = "cbxCOM";
             this.cbxCOM.Size = new System.Drawing.Size(145, 21);
             this.cbxCOM.TabIndex = 0;
+            this.cbxCOM.SelectedIndexChanged += new System.EventHandler(this.cbxCOM_SelectedIndexChanged);
             // 
             // lbSpeed
             // 
@@ -489,7 +490,7 @@ namespace AppMonitor3
             if (cbxCOM.SelectedIndex == (cbxCOM.Items.Count - 1))
             {
                 cbxBaud.Enabled = false;
-                cbxBaud.Text = "";
+                cbxBaud.SelectedIndex = -1;
             }
             else
             {

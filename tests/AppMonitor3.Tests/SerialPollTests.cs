@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -43,14 +42,7 @@ namespace AppMonitor3.Tests
             using (AppMonitor3 f = Ui.Open())
             {
                 System.Environment.SetEnvironmentVariable("COMM_DEVICE_DIR", Ui.NewTempDir());
-                string shown = null;
-                Ui.OnDialog(box =>
-                {
-                    shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
-                    box.Close();
-                });
-                Ui.Get<Button>(f, "btStart").PerformClick();
-                Assert.Equal("Can't Open \"COM1\" -", shown);
+                Assert.Equal("Can't Open \"COM1\" -", Ui.MessageOf(Ui.Get<Button>(f, "btStart").PerformClick));
                 f.Close();
             }
         }

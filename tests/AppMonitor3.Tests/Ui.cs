@@ -51,6 +51,18 @@ namespace AppMonitor3.Tests
         }
 
         /// <summary>
+        /// A copy of the shipped settings with each pair's first text replaced by its second.
+        /// </summary>
+        public static string ConfWith(params string[] pairs)
+        {
+            string text = File.ReadAllText(ShippedConf);
+            for (int i = 0; i < pairs.Length; i += 2) text = text.Replace(pairs[i], pairs[i + 1]);
+            string conf = Path.Combine(NewTempDir(), "AppMonitor3.conf");
+            File.WriteAllText(conf, text);
+            return conf;
+        }
+
+        /// <summary>
         /// The main window as Main makes it, shown with the given settings (the shipped ones by
         /// default).
         /// </summary>
@@ -83,6 +95,21 @@ namespace AppMonitor3.Tests
         public static void Pump(int ms)
         {
             WaitFor(() => false, ms);
+        }
+
+        /// <summary>
+        /// Does what a click does and returns the text of the message box it shows, closed.
+        /// </summary>
+        public static string MessageOf(Action click)
+        {
+            string shown = null;
+            OnDialog(box =>
+            {
+                shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                box.Close();
+            });
+            click();
+            return shown;
         }
 
         /// <summary>
