@@ -243,9 +243,11 @@ namespace AppMonitor3
                 this.linkLabel1.Text = setup["NAME"].InnerText;
                 this.Addr = int.Parse(setup["AD"].InnerText);
                 // Setting the combo text raises the change handler, which copies both selectors
-                // back into the node and ticks Active.
+                // back into the node and ticks Active; SRC2 is read first so that copy can't
+                // blank it.
+                string src2 = setup["SRC2"].InnerText;
                 this.cbxSel1.Text = setup["SRC1"].InnerText;
-                this.cbxSel2.Text = setup["SRC2"].InnerText;
+                this.cbxSel2.Text = src2;
             }
         }
 
