@@ -392,6 +392,12 @@ namespace AppMonitor3
                     }
                     Gravity = Configuration.CheckConf("GRAVITY", "9.8142");
                     tbGravity.Text = Gravity.InnerText;
+                    try
+                    {
+                        sumPanel2.LocalGravity = double.Parse(Gravity.InnerText, new System.Globalization.CultureInfo("en-US"));
+                    }
+                    catch
+                    { }
                     node = Configuration.CheckConf("SUMPANEL2");
                     if (node != null)
                     {
@@ -604,13 +610,22 @@ namespace AppMonitor3
                     {
                         try
                         {
-                            // The ':' form carries an integer value. This branch sets no next
-                            // state, so the poll moves on only after the t1 timeout.
+                            // The ':' form carries an integer value.
                             NextPanel.Current.Value1 = int.Parse(StrData.Substring(StrData.IndexOf(':') + 1));
                         }
                         catch
                         {
                             NextPanel.Current.Value1 = 0;
+                        }
+                        if (NextPanel.Current.Selector2.Length > 0)
+                        {
+                            sp.Write(NextPanel.Current.Selector2 + "\r");
+                            State = AppMonitorState.Scan2;
+                        }
+                        else
+                        {
+                            NextPanel.Current.Value2 = 0.0;
+                            goNext=true;
                         }
                     }
                     else if ((StrData.Contains("ooo")) || (StrData.Contains("uuu")))
@@ -688,7 +703,13 @@ namespace AppMonitor3
                 // shows "25.00". Only sign-bearing readings count as replies.
                 lbSpeed.Text = ( (double)rxCounter/span.TotalSeconds).ToString("F2");
 
-                // Me move on to the next panel.
+                // Me move on to the next panel. With no panel left scanning, the poll stops as Stop
+                // stops it.
+                if (!pnData.Any(dp => dp.Scan))
+                {
+                    btStop_Click(this, EventArgs.Empty);
+                    return;
+                }
                 while(true)
                 {
                     if (!NextPanel.MoveNext())

@@ -66,6 +66,7 @@ namespace AppMonitor3
             this.cbxSource.Size = new System.Drawing.Size(81, 21);
             this.cbxSource.SelectedIndex = 1;
             this.cbxSource.TabIndex = 3;
+            this.cbxSource.SelectedIndexChanged += new System.EventHandler(this.cbxSource_SelectedIndexChanged);
             //
             // cbxDP
             //
@@ -215,6 +216,16 @@ namespace AppMonitor3
             // DP changes are written to the node but not saved to disk; they are persisted by the
             // next Save from any other change.
             if (setup != null) setup["DP"].InnerText = cbxDP.Text;
+        }
+
+        private void cbxSource_SelectedIndexChanged(object sender, System.EventArgs e)
+        {
+            // SRC "1" is Gravity, "0" Normal.
+            if (setup != null)
+            {
+                setup["DATA"]["SRC"].InnerText = (cbxSource.SelectedIndex == 1) ? "1" : "0";
+                Configuration.Save();
+            }
         }
 
         private void tbxSetup1_TextChanged(object sender, System.EventArgs e)

@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -43,6 +44,46 @@ namespace AppMonitor3.Tests
             {
                 System.Environment.SetEnvironmentVariable("COMM_DEVICE_DIR", Ui.NewTempDir());
                 Assert.Equal("Can't Open \"COM1\" -", Ui.MessageOf(Ui.Get<Button>(f, "btStart").PerformClick));
+                f.Close();
+            }
+        }
+
+        [Fact]
+        public void NoPanelLeftScanningStopsThePoll()
+        {
+            using (new Units(""))
+            using (AppMonitor3 f = Ui.Open())
+            {
+                foreach (DataPanel dp in Ui.Get<DataSheet>(f, "pnData")) dp.Scan = false;
+                Ui.Get<Button>(f, "btStart").PerformClick();
+                Timer poll = (Timer)typeof(AppMonitor3).GetField("Showtimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+                Assert.True(Ui.WaitFor(() => !poll.Enabled, 3000));
+                f.Close();
+            }
+        }
+
+        [Fact]
+        public void IntegerReplyToTheFirstSelectorGoesOnToTheSecond()
+        {
+            using (new Units("1 GS :17\n1 GN +2.000\n"))
+            using (AppMonitor3 f = Ui.Open(Ui.ConfWith("<SRC1>GG</SRC1>", "<SRC1>GS</SRC1>")))
+            {
+                DataSheet sheet = Ui.Get<DataSheet>(f, "pnData");
+                Ui.Get<Button>(f, "btStart").PerformClick();
+                Assert.True(Ui.WaitFor(() => sheet[0].Value1 == 17 && sheet[0].Value2 == 2.0));
+                f.Close();
+            }
+        }
+
+        [Fact]
+        public void ForceSumUsesTheStoredGravity()
+        {
+            using (new Units(Readings))
+            using (AppMonitor3 f = Ui.Open())
+            {
+                Ui.Get<Button>(f, "btStart").PerformClick();
+                // (12.5 - 4.25) x 9.8142
+                Assert.True(Ui.WaitFor(() => Sum(f, "sumPanel2") == "+80.967", 20000), Sum(f, "sumPanel2"));
                 f.Close();
             }
         }

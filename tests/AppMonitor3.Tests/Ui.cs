@@ -16,6 +16,10 @@ namespace AppMonitor3.Tests
     {
         public static readonly string Repo = FindRepo();
         public static readonly string ShippedConf = Path.Combine(Repo, "src", "AppMonitor3", "AppMonitor3.conf");
+        /// <summary>
+        /// The settings file of the window opened last.
+        /// </summary>
+        public static string Conf;
 
         static string FindRepo()
         {
@@ -47,7 +51,7 @@ namespace AppMonitor3.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(conf));
                 File.Copy(source, conf);
             }
-            return conf;
+            return Conf = conf;
         }
 
         /// <summary>
