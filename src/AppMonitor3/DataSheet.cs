@@ -359,6 +359,7 @@ namespace AppMonitor3
             setup["SRC1"].InnerText = cbxSel1.Text;
             setup["SRC2"].InnerText = cbxSel2.Text;
             checkBox1.Checked = true;
+            Configuration.Save();
         }
         private void linkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
