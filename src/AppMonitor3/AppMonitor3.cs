@@ -546,11 +546,11 @@ namespace AppMonitor3
                             }
                             else
                             {
-                                // A panel with no selectors at all is dropped from scanning.
-                                // goNext is not set in this case, so the cycle continues only when
-                                // t1 times out.
+                                // A panel with no selectors at all is dropped from scanning,
+                                // and the cycle moves on to the next panel.
                                 NextPanel.Current.Value2 = 0.0;
                                 NextPanel.Current.Scan = false;
+                                goNext=true;
                             }
                         }
                     }

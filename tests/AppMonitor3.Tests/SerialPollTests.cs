@@ -63,6 +63,22 @@ namespace AppMonitor3.Tests
         }
 
         [Fact]
+        public void UnitAnsweringAtAPanelWithNoSelectorsIsDroppedAndThePollGoesOn()
+        {
+            using (new Units(Readings + "3 GG +1.250\n"))
+            using (AppMonitor3 f = Ui.Open())
+            {
+                DataSheet sheet = Ui.Get<DataSheet>(f, "pnData");
+                Label count = Ui.Get<Label>(f, "lbCount");
+                Ui.Get<Button>(f, "btStart").PerformClick();
+                Assert.True(Ui.WaitFor(() => !sheet[2].Scan && !sheet[7].Scan, 20000));
+                int seen = int.Parse(count.Text);
+                Assert.True(Ui.WaitFor(() => int.Parse(count.Text) >= seen + 4), count.Text);
+                f.Close();
+            }
+        }
+
+        [Fact]
         public void IntegerReplyToTheFirstSelectorGoesOnToTheSecond()
         {
             using (new Units("1 GS :17\n1 GN +2.000\n"))
