@@ -363,6 +363,7 @@ namespace AppMonitor3
         {
             try
             {
+                ci = new System.Globalization.CultureInfo("en-US");
                 String[] ports = SerialPort.GetPortNames();
                 cbxCOM.Items.AddRange(ports);
                 if (ports.Length > 0)
@@ -394,7 +395,7 @@ namespace AppMonitor3
                     tbGravity.Text = Gravity.InnerText;
                     try
                     {
-                        sumPanel2.LocalGravity = double.Parse(Gravity.InnerText, new System.Globalization.CultureInfo("en-US"));
+                        sumPanel2.LocalGravity = double.Parse(Gravity.InnerText, ci);
                     }
                     catch
                     { }
@@ -427,7 +428,6 @@ namespace AppMonitor3
                     Showtimer.Tick += new EventHandler(Showtimer_Tick);
                     // Every timeout and refresh period is counted in these 100 ms ticks.
                     Showtimer.Interval = 100;  // 100mS int
-                    ci = new System.Globalization.CultureInfo("en-US");
                     t1 = 2;
                     t2 = 3;
                     rxCounter = 0;
