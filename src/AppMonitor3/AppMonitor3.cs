@@ -596,8 +596,8 @@ namespace AppMonitor3
                         catch
                         {
                             // Retries is shared with the Open state and reset only when "OK"
-                            // arrives, so the 5-attempt limit applies to the whole read of this
-                            // panel.
+                            // arrives or the poll moves on, so the 5-attempt limit applies to the
+                            // whole read of this panel.
                             if (Retries++ < 5) sp.Write(NextPanel.Current.Selector1 + "\r");
                             else
                             {
@@ -696,6 +696,7 @@ namespace AppMonitor3
             if (goNext)
             {
                 t1 = 2;
+                Retries = 0;
                 State = AppMonitorState.Idle;
                 TimeSpan span = DateTime.Now - StartTime;
                 lbCount.Text = rxCounter.ToString();

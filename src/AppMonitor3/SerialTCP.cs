@@ -15,7 +15,7 @@ namespace AppMonitor3
     {
         public event SerialReceivedEventHandler ReceivedEvent;
 
-        private bool Run = false;
+        private volatile bool Run = false;
         private IPEndPoint ep;
         private Socket s;
         private Thread th;
@@ -35,14 +35,15 @@ namespace AppMonitor3
             if (th != null)
             {
                 Run = false;
-                // The reader is given 250 ms to leave Receive; otherwise it is aborted so Close
-                // does not block.
+                // Closing the socket wakes a reader blocked in Receive. It is given 250 ms to
+                // leave; otherwise it is aborted so Close does not block.
+                if (s != null) s.Close();
                 if (!th.Join(250))
                 {
                     th.Abort();
                     th.Join();
-                    th = null;
                 }
+                th = null;
                 if (s != null)
                 {
                     try
@@ -63,11 +64,22 @@ namespace AppMonitor3
             // Reopening first closes any running reader so only one thread reads the socket.
             if (th != null) { Close(); };
             s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            s.Connect(ep);
+            try
+            {
+                s.Connect(ep);
+            }
+            catch
+            {
+                // A refused or unreachable address leaves no open socket behind.
+                s.Close();
+                s = null;
+                throw;
+            }
 
             if (s.Connected)
             {
                 th = new Thread(ReadThread);
+                Run = true;
                 th.Start();
                 rc = true;
             }
@@ -81,7 +93,13 @@ namespace AppMonitor3
             int nb = -1;
             if( (s!=null)&&(s.Connected) )
             {
-                nb = s.Send(Encoding.UTF8.GetBytes((string)Str));
+                // A broken link sends nothing and gives -1, as a closed one does.
+                try
+                {
+                    nb = s.Send(Encoding.UTF8.GetBytes((string)Str));
+                }
+                catch
+                { };
             }
             return nb;
         }
@@ -90,7 +108,12 @@ namespace AppMonitor3
             int nb = -1;
             if ((s != null) && (s.Connected))
             {
-                nb = s.Send(buffer);
+                try
+                {
+                    nb = s.Send(buffer);
+                }
+                catch
+                { };
             }
             return nb;
         }
@@ -99,7 +122,6 @@ namespace AppMonitor3
         private void ReadThread()
         {
             Byte[] buffer = new Byte[2048];
-            Run = true;
             while (Run)
             {
                 try
@@ -107,11 +129,17 @@ namespace AppMonitor3
                     // Each received chunk is copied to an exact-length array before raising the
                     // event, since the buffer is reused.
                     int nb = s.Receive(buffer);
+                    // Zero bytes means the other side has closed the connection.
+                    if (nb == 0) break;
                     Byte[] mabuf = new Byte[nb];
                     Array.Copy(buffer, mabuf, nb);
-                    // Handler exceptions and socket errors are swallowed so the loop keeps running
-                    // until Run is cleared.
+                    // Handler exceptions are swallowed so the loop keeps running until Run is
+                    // cleared; a socket error ends it.
                     ReceivedEvent(this, mabuf, new SerialReceivedEventArgs(SerialReceived.ReceivedChars));
+                }
+                catch (SocketException)
+                {
+                    break;
                 }
                 catch
                 { };
