@@ -386,7 +386,11 @@ namespace AppMonitor3
                     {
                         cbxBaud.Text = node.InnerText;
                     }
-                    node = Configuration.CheckConf("SUMPANEL1");
+                }
+                {
+                    // The panels and sums are set up with or without COM ports, as the network
+                    // address needs them too.
+                    XmlNode node = Configuration.CheckConf("SUMPANEL1");
                     if (node != null)
                     {
                         sumPanel1.Setup = node; 

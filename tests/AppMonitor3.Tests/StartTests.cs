@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -22,6 +23,32 @@ namespace AppMonitor3.Tests
                 Assert.Equal("COM1", Ui.Get<ComboBox>(f, "cbxCOM").Text);
                 Assert.Equal("9.8142", Ui.Get<TextBox>(f, "tbGravity").Text);
                 f.Close();
+            }
+        }
+
+        [Fact]
+        public void WithNoComPortsTheSettingsAreStillLoaded()
+        {
+            // The real exe with an empty registry, and settings that hold a network address and
+            // no gravity: Load adds the gravity default only where it reads the settings.
+            string home = Ui.NewTempDir();
+            string conf = Path.Combine(home, "HauchBach", "AppMonitor3.conf");
+            Directory.CreateDirectory(Path.GetDirectoryName(conf));
+            File.Copy(Ui.ConfWith("<GRAVITY>9.8142</GRAVITY>", "<LASTIP>127.0.0.1:2323</LASTIP>"), conf);
+            ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "AppMonitor3.exe"));
+            psi.UseShellExecute = false;
+            psi.EnvironmentVariables["XDG_DATA_HOME"] = home;
+            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Ui.NewTempDir();
+            using (Process p = Process.Start(psi))
+            {
+                try
+                {
+                    Assert.True(Ui.WaitFor(() => File.ReadAllText(conf).Contains("<GRAVITY>9.8142</GRAVITY>"), 30000));
+                }
+                finally
+                {
+                    if (!p.HasExited) p.Kill();
+                }
             }
         }
     }
