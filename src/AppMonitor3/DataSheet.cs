@@ -373,10 +373,10 @@ namespace AppMonitor3
                 linkLabel1.Text = setup["NAME"].InnerText;
                 this.Addr = int.Parse(setup["AD"].InnerText);
                 Configuration.Save();
-                efp.Close();
-                efp.Dispose();
-                efp = null;
            }           
+           efp.Close();
+           efp.Dispose();
+           efp = null;
             
         }
         public void Reset()
@@ -424,9 +424,11 @@ namespace AppMonitor3
         protected override void OnPaint(PaintEventArgs e)
         {
             // Only the pen's brush is used to fill a 15-pixel circle in the 17-pixel control.
-            Pen p = new Pen(_color);
-            Brush b = p.Brush;
-            e.Graphics.FillEllipse(b, 1, 1, 15, 15);
+            using (Pen p = new Pen(_color))
+            using (Brush b = p.Brush)
+            {
+                e.Graphics.FillEllipse(b, 1, 1, 15, 15);
+            }
         }
     }
 }
