@@ -273,6 +273,14 @@ namespace APISerialPort
         protected void Dispose(bool disposing)
         {
             Close();            
+            // A handle kept open after a failed setup is released here.
+            lock (m_CommAPI)
+            {
+                if ((hPort != (IntPtr)(-1)) && (m_CommAPI.CloseHandle(hPort)))
+                {
+                    hPort = (IntPtr)(-1);
+                }
+            }
         }
 
         /// <summary>

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using APISerialPort;
 using Xunit;
@@ -56,6 +58,34 @@ namespace AppMonitor3.Tests
             Assert.True(port.Open());
             Assert.Equal(4, port.Write(Encoding.ASCII.GetBytes("OP1\r")));
             Assert.True(Answered());
+        }
+
+        [DllImport("libc")]
+        static extern int readlink(string path, byte[] buf, int size);
+
+        static string Link(string path)
+        {
+            byte[] buf = new byte[256];
+            return Encoding.ASCII.GetString(buf, 0, readlink(path, buf, buf.Length));
+        }
+
+        /// <summary>
+        /// How many handles this process holds on the stand-in's line.
+        /// </summary>
+        int Held()
+        {
+            string line = Link(Path.Combine(units.Dir, "COM1"));
+            return Directory.GetFiles("/proc/self/fd").Count(fd => Link(fd) == line);
+        }
+
+        [Fact]
+        public void DisposeAfterAFailedSetupReleasesThePort()
+        {
+            SerialPort bad = new SerialPort("COM1", 12345);
+            Assert.Throws<CommPortException>(() => bad.Open());
+            Assert.Equal(1, Held());
+            bad.Dispose();
+            Assert.Equal(0, Held());
         }
 
         [Fact]
