@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Xml;
 using Xunit;
@@ -12,22 +11,9 @@ namespace AppMonitor3.Tests
         {
             string home = Ui.NewTempDir();
             string conf = Path.Combine(home, "HauchBach", "AppMonitor3.conf");
-            ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "AppMonitor3.exe"));
-            psi.UseShellExecute = false;
-            psi.EnvironmentVariables["XDG_DATA_HOME"] = home;
-            using (Process p = Process.Start(psi))
-            {
-                try
-                {
-                    // Load saves the copy once it has added COMPORT to it.
-                    Assert.True(Ui.WaitFor(() => File.Exists(conf) && File.ReadAllText(conf).Contains("<COMPORT>COM1</COMPORT>")
-                        && File.ReadAllText(conf).Contains("<NAME>Unit 08</NAME>"), 30000));
-                }
-                finally
-                {
-                    if (!p.HasExited) p.Kill();
-                }
-            }
+            // Load saves the copy once it has added COMPORT to it.
+            Assert.True(Ui.RunExeUntil(home, null, () => File.Exists(conf) && File.ReadAllText(conf).Contains("<COMPORT>COM1</COMPORT>")
+                && File.ReadAllText(conf).Contains("<NAME>Unit 08</NAME>")));
         }
 
         [Fact]

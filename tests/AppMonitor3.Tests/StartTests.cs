@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -35,21 +34,7 @@ namespace AppMonitor3.Tests
             string conf = Path.Combine(home, "HauchBach", "AppMonitor3.conf");
             Directory.CreateDirectory(Path.GetDirectoryName(conf));
             File.Copy(Ui.ConfWith("<GRAVITY>9.8142</GRAVITY>", "<LASTIP>127.0.0.1:2323</LASTIP>"), conf);
-            ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "AppMonitor3.exe"));
-            psi.UseShellExecute = false;
-            psi.EnvironmentVariables["XDG_DATA_HOME"] = home;
-            psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = Ui.NewTempDir();
-            using (Process p = Process.Start(psi))
-            {
-                try
-                {
-                    Assert.True(Ui.WaitFor(() => File.ReadAllText(conf).Contains("<GRAVITY>9.8142</GRAVITY>"), 30000));
-                }
-                finally
-                {
-                    if (!p.HasExited) p.Kill();
-                }
-            }
+            Assert.True(Ui.RunExeUntil(home, Ui.NewTempDir(), () => File.ReadAllText(conf).Contains("<GRAVITY>9.8142</GRAVITY>")));
         }
     }
 }

@@ -79,6 +79,29 @@ namespace AppMonitor3.Tests
             return f;
         }
 
+        /// <summary>
+        /// Runs the real exe as a child process with app data in home, and with a registry folder
+        /// if one is given, until done holds (at most 30 s); then ends it.
+        /// </summary>
+        public static bool RunExeUntil(string home, string registry, Func<bool> done)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppMonitor3.exe"));
+            psi.UseShellExecute = false;
+            psi.EnvironmentVariables["XDG_DATA_HOME"] = home;
+            if (registry != null) psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+            using (Process p = Process.Start(psi))
+            {
+                try
+                {
+                    return WaitFor(done, 30000);
+                }
+                finally
+                {
+                    if (!p.HasExited) p.Kill();
+                }
+            }
+        }
+
         public static T Get<T>(Control root, string name) where T : Control
         {
             return (T)root.Controls.Find(name, true)[0];
