@@ -370,7 +370,7 @@ namespace AppMonitor3
                 {
                     // The first port found is only the default. A stored COMPORT value takes
                     // precedence over it.
-                    XmlNode node = Configuration.CheckConf("COMPORT", APISerialPort.SerialPort.GetPortNames()[0]);
+                    XmlNode node = Configuration.CheckConf("COMPORT", ports[0]);
                     if (node != null)
                     {
                         cbxCOM.Text = node.InnerText;
@@ -453,7 +453,7 @@ namespace AppMonitor3
             {
                 if (sp is APISerialPort.SerialPort)
                 {
-                    ((APISerialPort.SerialPort)sp).Close();
+                    sp.Close();
                     ((APISerialPort.SerialPort)sp).Dispose();
                 }
                 else sp.Close();
@@ -581,11 +581,10 @@ namespace AppMonitor3
                     if ((pos1 > 0) || (pos2 > 0))
                     {
                         rxCounter++;
-                        double dub1 = double.NaN;
                         try
                         {
-                            if (pos1 > 0) {dub1 = double.Parse(StrData.Substring(pos1+1), ci); NextPanel.Current.Value1 = dub1;}
-                            else {dub1 = -double.Parse(StrData.Substring(pos2+1), ci); NextPanel.Current.Value1 = dub1;};
+                            if (pos1 > 0) NextPanel.Current.Value1 = double.Parse(StrData.Substring(pos1+1), ci);
+                            else NextPanel.Current.Value1 = -double.Parse(StrData.Substring(pos2+1), ci);
                             if (NextPanel.Current.Selector2.Length > 0)
                             {
                                 sp.Write(NextPanel.Current.Selector2 + "\r");
@@ -652,11 +651,10 @@ namespace AppMonitor3
                     if ((pos3 > 0) || (pos4 > 0))
                     {
                         rxCounter++;
-                        double dub2 = double.NaN;
                         try
                         {
-                            if (pos3 > 0) {dub2 = double.Parse(StrData.Substring(pos3+1), ci); NextPanel.Current.Value2 = dub2;}
-                            else {dub2 = -double.Parse(StrData.Substring(pos4+1), ci); NextPanel.Current.Value2 = dub2;};
+                            if (pos3 > 0) NextPanel.Current.Value2 = double.Parse(StrData.Substring(pos3+1), ci);
+                            else NextPanel.Current.Value2 = -double.Parse(StrData.Substring(pos4+1), ci);
                             goNext=true;
                         }
                         catch 
@@ -706,9 +704,9 @@ namespace AppMonitor3
                 lbCount.Text = rxCounter.ToString();
                 // The rate is replies per second since Start, for example 500 replies in 20 s
                 // shows "25.00". Only sign-bearing readings count as replies.
-                lbSpeed.Text = ( (double)rxCounter/span.TotalSeconds).ToString("F2");
+                lbSpeed.Text = (rxCounter/span.TotalSeconds).ToString("F2");
 
-                // Me move on to the next panel. With no panel left scanning, the poll stops as Stop
+                // We move on to the next panel. With no panel left scanning, the poll stops as Stop
                 // stops it.
                 if (!pnData.Any(dp => dp.Scan))
                 {
