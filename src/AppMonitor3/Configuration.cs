@@ -62,11 +62,11 @@ namespace AppMonitor3
                     }
                     else // not exists, check Program folder
                     {
-                        StringBuilder eax = new StringBuilder(Application.StartupPath);
-                        eax.Append('\\');
-                        eax.Append(sa[0]);
-                        eax.Append(".conf");
-                        FileInfo efi = new FileInfo(eax.ToString());
+                        StringBuilder exeConfName = new StringBuilder(Application.StartupPath);
+                        exeConfName.Append('\\');
+                        exeConfName.Append(sa[0]);
+                        exeConfName.Append(".conf");
+                        FileInfo efi = new FileInfo(exeConfName.ToString());
                         if (efi.Exists)
                         {
                             // Copy file to Application_Data

@@ -365,18 +365,16 @@ namespace AppMonitor3
         {
            // The dialog edits the shared setup node directly, so after OK only the labels need
            // refreshing from it.
-           EditPanelForm efp = new EditPanelForm(setup);
-           efp.StartPosition = FormStartPosition.CenterParent;
-           DialogResult des = efp.ShowDialog();
-           if (System.Windows.Forms.DialogResult.OK == des)
+           EditPanelForm editForm = new EditPanelForm(setup);
+           editForm.StartPosition = FormStartPosition.CenterParent;
+           if (editForm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
            {
                 linkLabel1.Text = setup["NAME"].InnerText;
                 this.Addr = int.Parse(setup["AD"].InnerText);
                 Configuration.Save();
            }           
-           efp.Close();
-           efp.Dispose();
-           efp = null;
+           editForm.Close();
+           editForm.Dispose();
             
         }
         public void Reset()

@@ -96,7 +96,7 @@ namespace AppMonitor3
                 // A broken link sends nothing and gives -1, as a closed one does.
                 try
                 {
-                    nb = s.Send(Encoding.UTF8.GetBytes((string)Str));
+                    nb = s.Send(Encoding.UTF8.GetBytes(Str));
                 }
                 catch
                 { };
@@ -131,11 +131,11 @@ namespace AppMonitor3
                     int nb = s.Receive(buffer);
                     // Zero bytes means the other side has closed the connection.
                     if (nb == 0) break;
-                    Byte[] mabuf = new Byte[nb];
-                    Array.Copy(buffer, mabuf, nb);
+                    Byte[] rxdata = new Byte[nb];
+                    Array.Copy(buffer, rxdata, nb);
                     // Handler exceptions are swallowed so the loop keeps running until Run is
                     // cleared; a socket error ends it.
-                    ReceivedEvent(this, mabuf, new SerialReceivedEventArgs(SerialReceived.ReceivedChars));
+                    ReceivedEvent(this, rxdata, new SerialReceivedEventArgs(SerialReceived.ReceivedChars));
                 }
                 catch (SocketException)
                 {
